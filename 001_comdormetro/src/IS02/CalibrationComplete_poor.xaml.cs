@@ -1,12 +1,6 @@
 using System.Windows;
 using System.Windows.Threading;
-using com.dormetro.peripheralComponent;
-using com.dormetro.Annotator.gesture;
-using com.dormetro.IS02.model;
-using com.dormetro.IS02.helper;
-using com.dormetro.IS02.STCommon.HardwardInfo;
 using System.Windows.Controls;
-using com.dormetro.IS02.user_profiles_saves;
 using com.dormetro.IS02;
 
 namespace com.dormetro.IS02

@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using System.Management;
-using IPC_RemoteOBJ;
 using UsbLibrary;
 
 namespace com.dormetro.iw_driver

@@ -146,9 +146,7 @@ namespace com.dormetro.iw_driver
 
 							for (int j=0; j<FindDeviceVidPid_DevicePath_list.Count; j++){
 								if (IW_device_list_contain_devicePath(FindDeviceVidPid_DevicePath_list[j]) == false){
-									// Passes DORMETRO_IS02_PID even though the list came from
-									// DORMETRO_IW2ST_PID.
-									IW_DEVICE tmpIW_DEVICE = new IW2ST_USB_DEVICE(DORMETRO_IS02_VID, DORMETRO_IS02_PID, FindDeviceVidPid_DevicePath_list[j]);
+									IW_DEVICE tmpIW_DEVICE = new IW2ST_USB_DEVICE(DORMETRO_IS02_VID, DORMETRO_IW2ST_PID, FindDeviceVidPid_DevicePath_list[j]);
 									m_IW_device_list.Add(tmpIW_DEVICE);
 									NotificationCenter.defaultCenter.postNotification(NOTIFY_TYPE.DeviceAttached, tmpIW_DEVICE, null);
 								}
