@@ -25,7 +25,7 @@ using System.Windows.Input;
         public AutoHideContextMenu()
         {
             this.MouseMove += new System.Windows.Input.MouseEventHandler(AutoHideContextMenu_MouseMove);
-            this.ContextMenuOpening += new ContextMenuEventHandler(AutoHideContextMenu_ContextMenuOpening);
+            this.Opened += new System.Windows.RoutedEventHandler(AutoHideContextMenu_Opened);
             this.Closed += new System.Windows.RoutedEventHandler(AutoHideContextMenu_Closed);
             // Interval here is zero, because _autoHideDelay still holds its default until
             // AutoHideDelay is set. The timer is bound to this menu's dispatcher, so Tick runs on
@@ -53,7 +53,7 @@ using System.Windows.Input;
             timer.Start();
         }
 
-        void AutoHideContextMenu_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+        void AutoHideContextMenu_Opened(object sender, System.Windows.RoutedEventArgs e)
         {
             timer.Start();
         }

@@ -31,7 +31,7 @@ namespace com.dormetro.IS02
         /// property bypasses the setter and leaves the border unchanged.
         /// </summary>
         public static readonly DependencyProperty CornerRadiusProperty =
-            DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(UC_iw_device), new UIPropertyMetadata(null));
+            DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(UC_iw_device), new UIPropertyMetadata(new CornerRadius()));
 
         private BitmapSource green_light_icon = new BitmapImage(new Uri("pack://application:,,,/com.dormetro.IS02;component/images/icon/v3/green_light.png", UriKind.RelativeOrAbsolute));
         private BitmapSource red_light_icon = new BitmapImage(new Uri("pack://application:,,,/com.dormetro.IS02;component/images/icon/v3/red_light.png", UriKind.RelativeOrAbsolute));

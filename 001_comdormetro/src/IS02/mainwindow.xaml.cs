@@ -1024,6 +1024,7 @@ namespace com.dormetro.IS02
                     {
                         rk.DeleteValue("IW Driver");
                     }
+                    rk.Close();
                 }
             }
         }
@@ -1040,7 +1041,7 @@ namespace com.dormetro.IS02
 
         /// <summary>
         /// The false path shows a new lost-device window unless no_more_alert is set. Any earlier
-        /// window reference is dropped, not closed.
+        /// window is closed first.
         /// </summary>
         public void Usb_Device_Alive(Boolean isAlive, AlertClass alertText, Object iw_device = null)
         {
@@ -1053,6 +1054,10 @@ namespace com.dormetro.IS02
             {
                 if (!no_more_alert)
                 {
+                    if (lostDeviceWindow != null)
+                    {
+                        lostDeviceWindow.Close();
+                    }
                     lostDeviceWindow = null;
 
                     lostDeviceWindow = new LostDeviceWindow();
