@@ -17,8 +17,8 @@ namespace com.dormetro.iw_driver
     public class IW_DEVICE_MANAGER
     {
 		/// <summary>
-		/// Serializes USBAdded and USBRemoved, which WMI raises on its own threads.
-		/// initialIW_DEVICE and iw_device_list do not take this lock.
+		/// Serializes USBAdded, USBRemoved and initialIW_DEVICE; WMI raises the first two on its
+		/// own threads. iw_device_list does not take this lock.
 		/// </summary>
 		private object obj = new object();
 		/// <summary>
@@ -37,6 +37,8 @@ namespace com.dormetro.iw_driver
 		private static extern int GetDeviceCaps(IntPtr hdc, int Index);
 		[DllImport("user32.dll", EntryPoint = "GetDC")]
 		private static extern IntPtr GetDC(IntPtr Hwnd);
+		[DllImport("user32.dll", EntryPoint = "ReleaseDC")]
+		private static extern int ReleaseDC(IntPtr Hwnd, IntPtr hdc);
 
 		private List<IW_DEVICE> m_IW_device_list = new List<IW_DEVICE>();
 		const int DORMETRO_IS02_VID = 0x1774;
@@ -204,6 +206,7 @@ namespace com.dormetro.iw_driver
 				// Index 88 is LOGPIXELSX and 90 is LOGPIXELSY. The value is 96 at 100% scaling.
 				DpiX = GetDeviceCaps(hdc, 88); // measured in logical inches
 				DpiY = GetDeviceCaps(hdc, 90); // measured in logical inches
+				ReleaseDC(IntPtr.Zero, hdc);
 			}
 			catch (Exception e)
 			{
@@ -225,37 +228,40 @@ namespace com.dormetro.iw_driver
 			IW2_Found_count  = 0;
 			IW2ST_Found_count = 0;
 			
-			m_IW_device_list.Clear();
-			for (int i=0; i<device_enum.Length; i++){
-				List <string> FindDeviceVidPid_DevicePath_list;
-				FindDeviceVidPid_DevicePath_list = HIDDevice.FindDeviceVidPid_DevicePath(DORMETRO_IS02_VID,  device_enum[i]);
-				if (FindDeviceVidPid_DevicePath_list.Count >0){
+			lock (this.obj)
+			{
+				m_IW_device_list.Clear();
+				for (int i=0; i<device_enum.Length; i++){
+					List <string> FindDeviceVidPid_DevicePath_list;
+					FindDeviceVidPid_DevicePath_list = HIDDevice.FindDeviceVidPid_DevicePath(DORMETRO_IS02_VID,  device_enum[i]);
+					if (FindDeviceVidPid_DevicePath_list.Count >0){
 
-					switch(i){
-						case 0:{
-							IW2_Found_count  = (int)FindDeviceVidPid_DevicePath_list.Count;
-								return_boolean = true;
+						switch(i){
+							case 0:{
+								IW2_Found_count  = (int)FindDeviceVidPid_DevicePath_list.Count;
+									return_boolean = true;
 
-							for (int j=0; j<FindDeviceVidPid_DevicePath_list.Count; j++){
-								m_IW_device_list.Add(new IS02_USB_DEVICE(DORMETRO_IS02_VID, DORMETRO_IS02_PID,  FindDeviceVidPid_DevicePath_list[j]));
-							}
-							};break;
+								for (int j=0; j<FindDeviceVidPid_DevicePath_list.Count; j++){
+									m_IW_device_list.Add(new IS02_USB_DEVICE(DORMETRO_IS02_VID, DORMETRO_IS02_PID,  FindDeviceVidPid_DevicePath_list[j]));
+								}
+								};break;
 							
-						case 1:{
-							IW2ST_Found_count = (int)FindDeviceVidPid_DevicePath_list.Count;
-								return_boolean = true;
+							case 1:{
+								IW2ST_Found_count = (int)FindDeviceVidPid_DevicePath_list.Count;
+									return_boolean = true;
 
-							for (int j=0; j<FindDeviceVidPid_DevicePath_list.Count; j++){
-								m_IW_device_list.Add(new IW2ST_USB_DEVICE(DORMETRO_IS02_VID, DORMETRO_IW2ST_PID,  FindDeviceVidPid_DevicePath_list[j]));
-							}
-							};break;
+								for (int j=0; j<FindDeviceVidPid_DevicePath_list.Count; j++){
+									m_IW_device_list.Add(new IW2ST_USB_DEVICE(DORMETRO_IS02_VID, DORMETRO_IW2ST_PID,  FindDeviceVidPid_DevicePath_list[j]));
+								}
+								};break;
 							
-					}
+						}
 						
-				}
+					}
 
 				
-			}			
+				}			
+			}
 			
             
             return return_boolean;
