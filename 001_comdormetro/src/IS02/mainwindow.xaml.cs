@@ -510,6 +510,7 @@ namespace com.dormetro.IS02
             if (objInstallLocation != null)
             {
                 RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
+                rk.Close();
 
                 int MenuIndex = get_item_named_index("contextmenu_check_RunDriverOnStartup");
             }
