@@ -1041,8 +1041,8 @@ namespace com.dormetro.IS02
         }
 
         /// <summary>
-        /// The false path shows a new lost-device window unless no_more_alert is set. Any earlier
-        /// window is closed first.
+        /// The false path shows a new lost-device window unless no_more_alert is set. An earlier
+        /// window that is still on screen is closed first.
         /// </summary>
         public void Usb_Device_Alive(Boolean isAlive, AlertClass alertText, Object iw_device = null)
         {
@@ -1055,7 +1055,7 @@ namespace com.dormetro.IS02
             {
                 if (!no_more_alert)
                 {
-                    if (lostDeviceWindow != null)
+                    if (lostDeviceWindow != null && lostDeviceWindow.IsVisible)
                     {
                         lostDeviceWindow.Close();
                     }
