@@ -28,7 +28,7 @@ namespace com.dormetro.IS02
             Purpose = "calibration";
         }
 
-        public void SetIW_Device_acivity(ref IW_DEVICE_with_HIDReport device)
+        public void SetIW_Device_activity(ref IW_DEVICE_with_HIDReport device)
         {
             iw_device = device;
             device.changeCrossHairPoint = changeCrossHairPoint;
@@ -96,7 +96,7 @@ namespace com.dormetro.IS02
         {
             if (!this.Dispatcher.CheckAccess())
             {
-                this.Dispatcher.Invoke(new IW_DEVICE_with_HIDReport.delegate2Int(draw_should_seen_pt), should_seen_x, should_seen_y, pen_number, draw_or_clean);
+                this.Dispatcher.Invoke(new IW_DEVICE_with_HIDReport.delegateDrawShouldSeenPt(draw_should_seen_pt), should_seen_x, should_seen_y, pen_number, draw_or_clean);
                 return;
             }
             Ellipse dot = new Ellipse { Width = 8, Height = 8, Fill = Brushes.Blue };

@@ -90,16 +90,16 @@ namespace com.dormetro.IS02
         {
             base.ArrangeOverride(arrangeBounds);
 
-            double maxWith = 262;
-            foreach (FrameworkElement UCElement in meunPanel.Children)
+            double maxWidth = 262;
+            foreach (FrameworkElement UCElement in menuPanel.Children)
             {
-                if (UCElement.ActualWidth > maxWith)
+                if (UCElement.ActualWidth > maxWidth)
                 {
-                    maxWith = UCElement.ActualWidth;
+                    maxWidth = UCElement.ActualWidth;
                 }
             }
 
-            return new Size(maxWith, arrangeBounds.Height);
+            return new Size(maxWidth, arrangeBounds.Height);
         }
 
         #region autohide menu

@@ -251,12 +251,12 @@ namespace com.dormetro.IS02
 
             // Rows are matched by reference between the Tag and the sender. The break after Remove
             // is required, because changing Children ends the enumeration.
-            foreach (UC_iw_device tmpTmp in newContextMenu.devicePanel.Children)
+            foreach (UC_iw_device uc_iw_device in newContextMenu.devicePanel.Children)
             {
-                if (tmpTmp.Tag == sender)
+                if (uc_iw_device.Tag == sender)
                 {
-                    (tmpTmp.Tag as IW_DEVICE).Dispose();
-                    newContextMenu.devicePanel.Children.Remove(tmpTmp);
+                    (uc_iw_device.Tag as IW_DEVICE).Dispose();
+                    newContextMenu.devicePanel.Children.Remove(uc_iw_device);
 
                     Adjust_UC_iw_device_corner();
 
@@ -336,11 +336,11 @@ namespace com.dormetro.IS02
                 this.Dispatcher.Invoke(new dele_change_iw_device_status(change_iw_device_status), new object[] { specified_iw_device, isConnected });
                 return;
             }
-            foreach (UC_iw_device tmpTmp in newContextMenu.devicePanel.Children)
+            foreach (UC_iw_device uc_iw_device in newContextMenu.devicePanel.Children)
             {
-                if (tmpTmp.Tag == specified_iw_device)
+                if (uc_iw_device.Tag == specified_iw_device)
                 {
-                    tmpTmp.IsConnected = isConnected;
+                    uc_iw_device.IsConnected = isConnected;
                     break;
                 }
             }
@@ -422,7 +422,7 @@ namespace com.dormetro.IS02
         {
             // The row's Tag is cast to the HID device type. Any other type arrives as null.
             IW_DEVICE_with_HIDReport device = (obj as UC_iw_device).Tag as IW_DEVICE_with_HIDReport;
-            cali_window.SetIW_Device_acivity(ref device);
+            cali_window.SetIW_Device_activity(ref device);
 
             // The device is set on the calibration window first, so the pre-calibration window
             // opens for this receiver.

@@ -63,7 +63,7 @@ namespace com.dormetro.iw_driver
         /// Receives a pen point in screen terms, the pen index, and whether the point draws or
         /// erases.
         /// </summary>
-        public delegate void delegate2Int(double should_seen_x, double should_seen_y,int pen_number,bool draw_or_clean);
+        public delegate void delegateDrawShouldSeenPt(double should_seen_x, double should_seen_y,int pen_number,bool draw_or_clean);
 
 
         public delegate void delegateCalibrationResult(object result_str);
@@ -80,7 +80,7 @@ namespace com.dormetro.iw_driver
         /// Callback fields stay null until the host assigns them, so callers must check before
         /// invoking.
         /// </summary>
-        public delegate2Int draw_should_seen_pt;
+        public delegateDrawShouldSeenPt draw_should_seen_pt;
 
         public delegateChangeCrossHairPoint changeCrossHairPoint;
         public delegateCalibrationResult calibration_result;
