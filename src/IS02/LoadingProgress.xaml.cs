@@ -58,27 +58,18 @@ namespace com.dormetro.IS02
             double startAngle = 0;
             // A fraction maps to degrees, e.g. 0.25 gives 90, so the arc ends at 3 o'clock.
             double arcAngle = percent * 360;
-            double penValue = 2;
             double arcRadius = 23;
             double desiredLength = 23;
             Point centerPoint = new Point(desiredLength, desiredLength);
-
-            Point startPoint = Utils.ComputeCartesianCoordinate(startAngle, arcRadius);
-            startPoint.Offset(centerPoint.X, centerPoint.Y);
 
             Point endPoint = Utils.ComputeCartesianCoordinate(startAngle + arcAngle, arcRadius);
             endPoint.Offset(centerPoint.X, centerPoint.Y);
             // Beyond 180 degrees the arc must take the long way round, otherwise WPF draws the
             // short arc to the same end point.
-            bool isLargeArc = (arcAngle > 180);
-
-            Size sourceSize = new Size(arcRadius, arcRadius);
-            Size penSize = new Size(penValue, penValue);
-
-            arc.IsLargeArc = isLargeArc;
+            arc.IsLargeArc = arcAngle > 180;
             // End point is offset by the centre (23,23), matching the XAML start point (23,0) at
             // the top of the circle.
-            arc.Point = new Point(endPoint.X, endPoint.Y);
+            arc.Point = endPoint;
         }
     }
 }

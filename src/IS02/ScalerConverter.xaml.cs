@@ -19,8 +19,7 @@ namespace com.dormetro.IS02
             // A missing parameter converts to 0, which yields 0; text is parsed with the current
             // thread culture, not the binding culture.
             double widthPara = System.Convert.ToDouble(parameter);
-            double val = width * widthPara;
-            return val;
+            return width * widthPara;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -88,12 +88,12 @@ namespace com.dormetro.IS02
                 _IsConnected = value;
                 if (_IsConnected)
                 {
-                    connect_mark.Source = green_light_icon as ImageSource;
+                    connect_mark.Source = green_light_icon;
                     iw_device_calibration_btn.Visibility = Visibility.Visible;
                 }
                 else
                 {
-                    connect_mark.Source = red_light_icon as ImageSource;
+                    connect_mark.Source = red_light_icon;
                     iw_device_calibration_btn.Visibility = Visibility.Hidden;
                 }
             }

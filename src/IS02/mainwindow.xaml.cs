@@ -529,7 +529,7 @@ namespace com.dormetro.IS02
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam,
                 ref Boolean handled)
         {
-            if (msg == (int)WM_IS02_SHOW_CONTROL_PANEL)
+            if (msg == WM_IS02_SHOW_CONTROL_PANEL)
             {
                 open_control_panel();
             }
@@ -856,19 +856,13 @@ namespace com.dormetro.IS02
             myFlowDoc.TextAlignment = System.Windows.TextAlignment.Center;
             richTextBox1.Document = myFlowDoc;
 
-            String content = srcText;
-            int contentLen = content.Length;
-            String part_searchText = searchText;
-            int partSearchSentenceLen = part_searchText.Length;
-            int startPos = 0;
-            int endPos = 0;
-            if (contentLen > 0 && partSearchSentenceLen > 0)
+            if (srcText.Length > 0 && searchText.Length > 0)
                 {
-                    startPos = content.IndexOf(part_searchText, startPos);
+                    int startPos = srcText.IndexOf(searchText);
 
                     if (startPos >= 0)
                     {
-                        endPos = startPos + part_searchText.Length - 1;
+                        int endPos = startPos + searchText.Length - 1;
 
                         TextPointer startPointer = richTextBox1.Document.ContentStart.GetNextInsertionPosition(LogicalDirection.Forward).GetPositionAtOffset(startPos, LogicalDirection.Forward);
                         TextPointer endPointer = richTextBox1.Document.ContentStart.GetNextInsertionPosition(LogicalDirection.Forward).GetPositionAtOffset(endPos + 1, LogicalDirection.Forward);
@@ -1059,8 +1053,6 @@ namespace com.dormetro.IS02
                     {
                         lostDeviceWindow.Close();
                     }
-                    lostDeviceWindow = null;
-
                     lostDeviceWindow = new LostDeviceWindow();
                     lostDeviceWindow.setTitle(alertText.alertTitle);
                     lostDeviceWindow.setText(alertText.alertTextMore);
@@ -1079,8 +1071,6 @@ namespace com.dormetro.IS02
                 }
 
                 System.Windows.Forms.Screen current_screen = System.Windows.Forms.Screen.AllScreens[current_calibration_at_screen_index];
-
-                System.Drawing.Rectangle rec = current_screen.WorkingArea;
 
                 // The window is centred in physical pixels, then converted to WPF units. For
                 // example, a screen with Left 1920 and Width 1920, a window Width of 400 and scale

@@ -79,8 +79,7 @@ namespace com.dormetro.iw_driver
 
 					// Stored as two uppercase hex digits per byte, e.g. {0x0A, 0xFF} becomes
 					// "0AFF".
-					string all = ToHexString(cali_data_all_byte);
-					device.InnerText = all;
+					device.InnerText = ToHexString(cali_data_all_byte);
 				}
 				else
 				{
@@ -122,7 +121,6 @@ namespace com.dormetro.iw_driver
 		public static byte[] get_cali_data_byte(string devicePath)
 		{
 			load_iw_driver_config();
-			byte[] cali_all_byte = null;
 			if (xmlDoc == null){
 				return null;
 			}
@@ -131,10 +129,8 @@ namespace com.dormetro.iw_driver
 			{
 				if (devicePath == x.Attributes["devicePath"].Value)
 				{
-                    int discarded = 0;
-                    cali_all_byte = GetBytes(x.InnerText, out discarded);
-
-					return cali_all_byte;
+                    int discarded;
+					return GetBytes(x.InnerText, out discarded);
 				}
 			}
 			return null;
@@ -201,8 +197,7 @@ namespace com.dormetro.iw_driver
 		{
 			if (hex.Length > 2 || hex.Length <= 0)
 				throw new ArgumentException("hex must be 1 or 2 characters in length");
-			byte newByte = byte.Parse(hex, System.Globalization.NumberStyles.HexNumber);
-			return newByte;
+			return byte.Parse(hex, System.Globalization.NumberStyles.HexNumber);
 		}
 	}
 }

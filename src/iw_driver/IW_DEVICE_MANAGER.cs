@@ -90,10 +90,7 @@ namespace com.dormetro.iw_driver
 
         private void USBRemoved(object sender, EventArgs e)
         {
-            object obj = this.obj;
-            bool lockTaken = false;
-            System.Threading.Monitor.Enter(obj, ref lockTaken);
-            try
+            lock (this.obj)
             {
                 // Loops over a copy so that entries can be removed during the loop.
                 foreach (IW_DEVICE x in m_IW_device_list.ToArray())
@@ -107,20 +104,10 @@ namespace com.dormetro.iw_driver
                 }
                 
             }
-            finally
-            {
-                if (lockTaken)
-                {
-                    System.Threading.Monitor.Exit(obj);
-                }
-            }
         }
         private void USBAdded(object sender, EventArgs e)
         {
-            object obj = this.obj;
-            bool lockTaken = false;
-            System.Threading.Monitor.Enter(obj, ref lockTaken);
-            try
+            lock (this.obj)
             {
                 // Searches again for every known PID and adds only paths not yet listed, so
                 // repeated arrival events do not create duplicates.
@@ -131,7 +118,7 @@ namespace com.dormetro.iw_driver
                         switch(i){
 							case 0:{
 
-								IW2_Found_count  = (int)FindDeviceVidPid_DevicePath_list.Count;
+								IW2_Found_count  = FindDeviceVidPid_DevicePath_list.Count;
 
 							for (int j=0; j<FindDeviceVidPid_DevicePath_list.Count; j++){
 								if (IW_device_list_contain_devicePath(FindDeviceVidPid_DevicePath_list[j]) == false){
@@ -144,7 +131,7 @@ namespace com.dormetro.iw_driver
 								
 							case 1:{
 								
-								IW2ST_Found_count = (int)FindDeviceVidPid_DevicePath_list.Count;
+								IW2ST_Found_count = FindDeviceVidPid_DevicePath_list.Count;
 
 							for (int j=0; j<FindDeviceVidPid_DevicePath_list.Count; j++){
 								if (IW_device_list_contain_devicePath(FindDeviceVidPid_DevicePath_list[j]) == false){
@@ -160,13 +147,6 @@ namespace com.dormetro.iw_driver
 
                 }
                 
-            }
-            finally
-            {
-                if (lockTaken)
-                {
-                    System.Threading.Monitor.Exit(obj);
-                }
             }
         }
 		
@@ -232,13 +212,12 @@ namespace com.dormetro.iw_driver
 			{
 				m_IW_device_list.Clear();
 				for (int i=0; i<device_enum.Length; i++){
-					List <string> FindDeviceVidPid_DevicePath_list;
-					FindDeviceVidPid_DevicePath_list = HIDDevice.FindDeviceVidPid_DevicePath(DORMETRO_IS02_VID,  device_enum[i]);
+					List <string> FindDeviceVidPid_DevicePath_list = HIDDevice.FindDeviceVidPid_DevicePath(DORMETRO_IS02_VID,  device_enum[i]);
 					if (FindDeviceVidPid_DevicePath_list.Count >0){
 
 						switch(i){
 							case 0:{
-								IW2_Found_count  = (int)FindDeviceVidPid_DevicePath_list.Count;
+								IW2_Found_count  = FindDeviceVidPid_DevicePath_list.Count;
 									return_boolean = true;
 
 								for (int j=0; j<FindDeviceVidPid_DevicePath_list.Count; j++){
@@ -247,7 +226,7 @@ namespace com.dormetro.iw_driver
 								};break;
 							
 							case 1:{
-								IW2ST_Found_count = (int)FindDeviceVidPid_DevicePath_list.Count;
+								IW2ST_Found_count = FindDeviceVidPid_DevicePath_list.Count;
 									return_boolean = true;
 
 								for (int j=0; j<FindDeviceVidPid_DevicePath_list.Count; j++){

@@ -113,8 +113,7 @@ namespace com.dormetro.iw_driver {
 		}
 
 		private void thumbMove_DragStarted (object sender, System.Windows.Controls.Primitives.DragStartedEventArgs e) {
-			var pt = Mouse.GetPosition (this);
-			prePoint = new Point (pt.X, pt.Y);
+			prePoint = Mouse.GetPosition (this);
 		}
 
 		private void Thumb_DragDelta (object sender, System.Windows.Controls.Primitives.DragDeltaEventArgs e) {
