@@ -167,10 +167,10 @@ namespace com.dormetro.IS02
             newContextMenu.action = menuAction;
 
             //register event and receive its message
-            NotificationCenter.defaultCenter.addNotificationObserver("DeviceAttached", AttachDevice);
-            NotificationCenter.defaultCenter.addNotificationObserver("DeviceDetached", DetachDevice);
-            NotificationCenter.defaultCenter.addNotificationObserver("DeviceConnect", ConnectDevice);
-            NotificationCenter.defaultCenter.addNotificationObserver("DeviceDisconnect", DisconnectDevice);
+            NotificationCenter.defaultCenter.addNotificationObserver(NOTIFY_TYPE.DeviceAttached, AttachDevice);
+            NotificationCenter.defaultCenter.addNotificationObserver(NOTIFY_TYPE.DeviceDetached, DetachDevice);
+            NotificationCenter.defaultCenter.addNotificationObserver(NOTIFY_TYPE.DeviceConnect, ConnectDevice);
+            NotificationCenter.defaultCenter.addNotificationObserver(NOTIFY_TYPE.DeviceDisconnect, DisconnectDevice);
 
             // A missing value defaults to "1", so the panel opens on a first run. The value is
             // compared as a string because it is written back as the string "1" or "0".
