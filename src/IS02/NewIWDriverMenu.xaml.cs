@@ -64,9 +64,6 @@ namespace com.dormetro.IS02
             // Hide customed window from taskbar
             ShowInTaskbar = false;
 
-            // Hide customed window from taskbar
-            ShowInTaskbar = false;
-
             // Setting window and window extended attributes
             CustomWindow_Loaded(sender, e);
         }

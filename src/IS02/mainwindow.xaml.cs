@@ -499,7 +499,7 @@ namespace com.dormetro.IS02
 
         private void openControlCenterOnStartUp_check_change(object sender, RoutedEventArgs e)
         {
-            int MenuIndex = get_item_named_index("contextmenu_check_ShowControlCenterOnProgramStartup");
+            get_item_named_index("contextmenu_check_ShowControlCenterOnProgramStartup");
         }
 
         private void runOnStartUp_check_change(object sender, RoutedEventArgs e)
@@ -512,7 +512,7 @@ namespace com.dormetro.IS02
                 RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
                 rk.Close();
 
-                int MenuIndex = get_item_named_index("contextmenu_check_RunDriverOnStartup");
+                get_item_named_index("contextmenu_check_RunDriverOnStartup");
             }
         }
 
@@ -911,7 +911,7 @@ namespace com.dormetro.IS02
 
         private void clear_all_lang_check()
         {
-            int MenuIndex = get_item_named_index("contextmenu_language");
+            get_item_named_index("contextmenu_language");
         }
         #endregion
 
